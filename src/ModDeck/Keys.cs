@@ -296,6 +296,10 @@ namespace ModDeck
                 case KeyCode.RightControl: return "key:rightctrl";
                 case KeyCode.Return: return "key:enter";
                 case KeyCode.BackQuote: return "key:backquote";
+                case KeyCode.LeftWindows: return "key:leftmeta";
+                case KeyCode.RightWindows: return "key:rightmeta";
+                case KeyCode.Print: return "key:printscreen";
+                case KeyCode.Menu: return "key:contextmenu";
                 default:
                     string n = k.ToString().ToLowerInvariant();
                     if (n.StartsWith("alpha")) n = n.Substring(5);

@@ -8,15 +8,13 @@ using UnityEngine.Events;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay }
 
-    public sealed class Canvas : Behaviour
+    public sealed class Canvas : Component
     {
         public RenderMode renderMode;
         public int sortingOrder;
     }
-
-    public class Behaviour : Component { }
 }
 
 namespace UnityEngine.Events
@@ -53,7 +51,7 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.UI
 {
-    public class Graphic : Behaviour
+    public class Graphic : Component
     {
         public Color color = Color.white;
         public bool raycastTarget = true;
@@ -61,30 +59,30 @@ namespace UnityEngine.UI
 
     public class Image : Graphic { }
 
-    public class Button : Behaviour
+    public class Button : Component
     {
         public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
 
-    public sealed class CanvasScaler : Behaviour
+    public sealed class CanvasScaler : Component
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public enum ScaleMode { ScaleWithScreenSize }
         // The screen is the 1920x1080 reference, so a scaler at that reference scales by 1.
         public ScaleMode uiScaleMode;
         public Vector2 referenceResolution;
         public float matchWidthOrHeight;
     }
 
-    public sealed class GraphicRaycaster : Behaviour { }
-    public sealed class RectMask2D : Behaviour { }
+    public sealed class GraphicRaycaster : Component { }
+    public sealed class RectMask2D : Component { }
 }
 
 namespace TMPro
 {
     public enum TextAlignmentOptions { TopLeft = 257, TopRight = 260, MidlineLeft = 4097, Midline = 4098, MidlineRight = 4100, BottomLeft = 1025 }
-    public enum FontStyles { Normal = 0, Bold = 1 }
-    public enum TextOverflowModes { Overflow, Ellipsis, Truncate }
+    public enum FontStyles { Bold = 1 }
+    public enum TextOverflowModes { Ellipsis = 1, Truncate = 3 }
 
     public class TMP_FontAsset : UnityEngine.Object { }
 

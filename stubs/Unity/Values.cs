@@ -70,16 +70,12 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
     }
 
-    public enum SystemLanguage { English = 10, French = 14, Unknown = 43 }
+    public enum SystemLanguage { French = 14, Unknown = 43 }
 
     public static class Application
     {
-        public static SystemLanguage systemLanguage => CultureInfo.CurrentUICulture.TwoLetterISOLanguageName switch
-        {
-            "fr" => SystemLanguage.French,
-            "en" => SystemLanguage.English,
-            _ => SystemLanguage.Unknown,
-        };
+        public static SystemLanguage systemLanguage =>
+            CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "fr" ? SystemLanguage.French : SystemLanguage.Unknown;
     }
 
     public static class Cursor
