@@ -44,11 +44,11 @@ public class PageTests
         game.Click(">", "Difficulty");
         game.Click(">", "Difficulty");
         game.Click("<", "Flavour");
-        // Drag the Max Count slider from its start to 80 % of its 330 units.
-        var (vx, vy) = game.At("5", "Max Count");
-        game.Do($"move {vx - 400} {vy}", "down", $"move {vx - 409 + 264} {vy}", "up");
-        game.Click("1.5", "Speed");
-        game.Do("key Backspace", "key Backspace", "key Backspace", "type 3,25", "key Enter");
+        // A drag to 176 of the slider's 330 units gives 2.133, kept at the range's step of 0.05.
+        var (vx, vy) = game.At("1.5", "Speed");
+        game.Do($"move {vx - 400} {vy}", "down", $"move {vx - 409 + 176} {vy}", "up");
+        game.Click("5", "Max Count");
+        game.Do("key Backspace", "type 12", "key Enter");
         game.Click("+", "Offset");
         game.Do("hold LeftShift");
         game.Click("+", "Offset");
@@ -60,10 +60,10 @@ public class PageTests
         game.Click("FF0000FF", "Tint");
         game.Do("key Backspace", "key Backspace", "key Backspace", "key Backspace", "type FF00", "key Enter");
         var cfg = game.Config(Sample);
-        foreach (var line in new[] { "Enabled = false", "Difficulty = Easy", "Flavour = mint", "Max_Count = 8", "Speed = 3.25",
+        foreach (var line in new[] { "Enabled = false", "Difficulty = Easy", "Flavour = mint", "Max_Count = 10", "Speed = 2.15",
                                      "Offset = 3.6", "Greeting = hello!", "Tint = FF00FF00" })
             Assert.Contains(line, cfg);
-        game.Click("3.25", "Speed");
+        game.Click("3.6", "Offset");
         game.Do("type x", "key Enter");
         Assert.Contains(game.Screen(), l => l.text == "Not a number.");
         game.Click("Reset", "Enabled");
