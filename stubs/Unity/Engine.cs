@@ -18,7 +18,7 @@ namespace UnityEngine
 {
     public static class Engine
     {
-        public static readonly Vector2 Screen = new Vector2(1920f, 1080f);
+        internal static readonly Vector2 Screen = new Vector2(1920f, 1080f);
         internal static readonly List<GameObject> Objects = new List<GameObject>();
         internal static readonly List<Object> Doomed = new List<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();

@@ -86,7 +86,7 @@ namespace UnityEngine.InputSystem
 
     public static class InputControlPath
     {
-        public enum HumanReadableStringOptions { None, OmitDevice }
+        public enum HumanReadableStringOptions { OmitDevice = 1 }
 
         // Only the control part is shown: the device is always left out here.
         public static string ToHumanReadableString(string path, HumanReadableStringOptions options) =>
