@@ -41,7 +41,7 @@ namespace UnityEngine
 
         // Takes effect at the end of the frame, as in the engine.
         public static void Destroy(Object o) { if (o) Engine.Doomed.Add(o); }
-        public static void DontDestroyOnLoad(Object o) { if (o is GameObject g) g.keep = true; else if (o is Component c) c.gameObject.keep = true; }
+        public static void DontDestroyOnLoad(Object o) => ((GameObject)o).keep = true;
         public static T[] FindObjectsOfType<T>() where T : Object =>
             Engine.Objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().ToArray();
     }
@@ -76,14 +76,11 @@ namespace UnityEngine
 
         void UseRectTransform()
         {
-            var old = transform;
-            var rt = new RectTransform { localScale = old.localScale };
-            components[components.IndexOf(old)] = rt;
+            // Canvases go on new root objects, so there is no parent or child to carry over.
+            var rt = new RectTransform { localScale = transform.localScale };
+            components[components.IndexOf(transform)] = rt;
+            transform.destroyed = true;
             rt.gameObject = this; rt.name = name; transform = rt;
-            old.destroyed = true;
-            rt.SetParent(old.parent, false);
-            old.SetParent(null, false);
-            foreach (var ch in old.children.ToList()) ch.SetParent(rt, false);
         }
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
