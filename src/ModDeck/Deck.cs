@@ -875,7 +875,7 @@ namespace ModDeck
 			// 912; against a view of 672 (860-76-96-16), sideScroll can go up to 240.
 			float total = entries.Count * rowH + 30;
 			sideScroll = Mathf.Clamp(sideScroll, 0, Mathf.Max(0, total - viewH));
-			float y = -sideScroll;
+			float y = sideScroll;
 
 			for (int i = 0; i < entries.Count; i++)
 			{

@@ -1,7 +1,7 @@
 /*
- * Runs the game stand-in as a user does, with ModDeck and the sample plugin, in a folder of its
- * own, and talks to its command reader: each Do returns what the commands printed, and the
- * screen's labels tell where to click.
+ * Runs the game stand-in as a user does, with ModDeck, the sample plugin and any others asked for,
+ * in a folder of its own, and talks to its command reader: each Do returns what the commands
+ * printed, and the screen's labels tell where to click.
  */
 using System;
 using System.Collections.Generic;
@@ -19,7 +19,7 @@ internal sealed class GameSession : IDisposable
     public readonly string Dir;
     readonly Process game;
 
-    public GameSession(string dir = null, string lang = "en_US.UTF-8", string configLines = null)
+    public GameSession(string dir = null, string lang = "en_US.UTF-8", string configLines = null, string morePlugins = null)
     {
         Dir = dir ?? Directory.CreateTempSubdirectory("moddeck").FullName;
         if (configLines != null)
@@ -29,7 +29,7 @@ internal sealed class GameSession : IDisposable
         }
         var bin = AppContext.BaseDirectory;
         var start = new ProcessStartInfo("dotnet") { WorkingDirectory = Dir, RedirectStandardInput = true, RedirectStandardOutput = true };
-        foreach (var dll in new[] { "Game.dll", "ModDeck.dll", "SamplePlugin.dll" }) start.ArgumentList.Add(Path.Combine(bin, dll));
+        foreach (var dll in new[] { "Game.dll", "ModDeck.dll", "SamplePlugin.dll", morePlugins }.Where(d => d != null)) start.ArgumentList.Add(Path.Combine(bin, dll));
         start.Environment["LC_ALL"] = start.Environment["LANG"] = lang;
         game = Process.Start(start);
     }

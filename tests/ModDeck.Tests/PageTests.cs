@@ -35,6 +35,20 @@ public class PageTests
     }
 
     [Fact]
+    public void TheWheelBringsPluginsBelowTheSideListsViewIntoIt()
+    {
+        using var game = new GameSession(morePlugins: "MorePlugins.dll");
+        game.Open();
+        Assert.False(game.Shows("Tool 14"));
+        var (x, y) = game.At("Sample");
+        game.Do($"move {x} {y}", "wheel -1");
+        game.Click("Tool 14");
+        Assert.Contains(game.Screen(), l => l.text.Contains("Test.Tool14"));
+        game.Do("wheel 1");
+        Assert.Equal(y, game.At("Sample").y);
+    }
+
+    [Fact]
     public void EachKindOfSettingIsEditedAndSavedAtOnce()
     {
         using var game = new GameSession();
