@@ -135,6 +135,11 @@ namespace ModDeck
 		/// time.
 		/// </summary>
 		private string editBuffer = "";
+		/// <summary>
+		/// editBuffer as StartEdit set it. An edit that ends with the text unchanged writes nothing,
+		/// so a value is not cut to the decimals its text shows.
+		/// </summary>
+		private string editStart;
 		private ConfigEntryBase editEntry;
 		private bool editSearch;
 		/// <summary>
@@ -489,7 +494,7 @@ namespace ModDeck
 			editEntry = e;
 			// Strings start from their raw value and everything else from Format, so a float
 			// starts as its 3-decimal text, for example 0.12345 as "0.123".
-			editBuffer = e.SettingType == typeof(string) ? ((string)e.BoxedValue ?? "") : Format(e);
+			editBuffer = editStart = e.SettingType == typeof(string) ? ((string)e.BoxedValue ?? "") : Format(e);
 			editLabel = label;
 		}
 
@@ -507,7 +512,7 @@ namespace ModDeck
 			var e = editEntry;
 			editEntry = null;
 			editLabel = null;
-			if (commit) SetFromText(e, editBuffer);
+			if (commit && editBuffer != editStart) SetFromText(e, editBuffer);
 			dirty = true;
 		}
 
@@ -1269,7 +1274,9 @@ namespace ModDeck
 			var kb = Keyboard.current;
 			// Holding Shift multiplies the step by 10.
 			if (kb != null && kb.shiftKey.isPressed) step *= 10;
-			SetNumber(e, cur + dir * step);
+			// A step past the type's own bounds, such as minus on an unsigned 0, leaves the value
+			// as it is.
+			try { SetNumber(e, cur + dir * step); } catch (OverflowException) { }
 			dirty = true;
 		}
 
