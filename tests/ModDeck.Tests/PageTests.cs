@@ -82,7 +82,7 @@ public class PageTests
         Assert.Contains(game.Screen(), l => l.text == "Not a number.");
         // A value with more decimals than are shown keeps them when its edit ends untouched.
         game.Click("3.6", "Offset");
-        game.Do("key Backspace", "key Backspace", "key Backspace", "key Backspace", "type 1.23456", "key Enter");
+        game.Do("key Backspace", "key Backspace", "key Backspace", "type 1.23456", "key Enter");
         game.Click("1.235", "Offset");
         game.Do("click 700 200");
         Assert.Contains("Offset = 1.23456", game.Config(Sample));
