@@ -14,7 +14,7 @@ using UnityEngine;
 
 namespace ModDeck
 {
-    [BepInPlugin("Norletia.ModDeck", "ModDeck", "1.0.0")]
+    [BepInPlugin(GUID, NAME, VERSION)]
     public class Plugin : BaseUnityPlugin
     {
         public const string GUID = "Norletia.ModDeck";
