@@ -6,6 +6,7 @@
  * skipped and report false. T picks English or French text from the Language setting or the system
  * language.
  */
+using System.Linq;
 using BepInEx;
 using BepInEx.Configuration;
 using BepInEx.Logging;
@@ -115,17 +116,17 @@ namespace ModDeck
                 if (bt.button) { bt.button.onClick = new UnityEngine.UI.Button.ButtonClickedEvent(); bt.button.onClick.AddListener(Deck.Toggle); }
                 var rt = (RectTransform)go.transform;
                 // Y positions of the other buttons with the same parent, highest first.
-                var ys = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderByDescending(System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(parent.GetComponentsInChildren<MenuButton>(true), b => b && (Object)b.gameObject != (Object)go && (Object)b.transform.parent == (Object)parent), b => ((RectTransform)b.transform).anchoredPosition.y), v => v));
+                var ys = parent.GetComponentsInChildren<MenuButton>(true).Where(b => b && b.gameObject != go && b.transform.parent == parent).Select(b => ((RectTransform)b.transform).anchoredPosition.y).OrderByDescending(v => v).ToList();
                 float step = 34f;
                 if (ys.Count >= 2)
                 {
                     // The step is the median of the gaps between neighbouring buttons that are
                     // larger than 5, and 34 is used otherwise. For example, ys 100, 66, 32 give
                     // gaps 34 and 34, so the clone goes at 32 - 34 = -2.
-                    var gaps = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Where(System.Linq.Enumerable.Zip(ys, System.Linq.Enumerable.Skip(ys, 1), (a, b) => a - b), g => g > 5f), g => g));
+                    var gaps = ys.Zip(ys.Skip(1), (a, b) => a - b).Where(g => g > 5f).OrderBy(g => g).ToList();
                     if (gaps.Count > 0) step = gaps[gaps.Count / 2];
                 }
-                rt.anchoredPosition = new Vector2(((RectTransform)quit.transform).anchoredPosition.x, (ys.Count > 0 ? System.Linq.Enumerable.Min(ys) : ((RectTransform)quit.transform).anchoredPosition.y) - step);
+                rt.anchoredPosition = new Vector2(((RectTransform)quit.transform).anchoredPosition.x, (ys.Count > 0 ? ys.Min() : ((RectTransform)quit.transform).anchoredPosition.y) - step);
                 go.SetActive(true);
             }
             catch (System.Exception e) { Plugin.Log.LogWarning("MODS button not added: " + e.Message); }
