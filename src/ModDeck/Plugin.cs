@@ -93,15 +93,15 @@ namespace ModDeck
                 // do not add copies.
                 if (!page || page.transform.Find("ModDeck Button")) return;
                 var buttons = page.GetComponentsInChildren<MenuButton>(true);
-                MenuButton quit = null;
+                MenuButton template = null;
                 // The template button is chosen in this order: the button whose click calls
                 // ButtonEventSettings, then ButtonEventQuit, then any button with text.
-                foreach (var b in buttons) if (Calls(b, "ButtonEventSettings")) { quit = b; break; }
-                if (quit == null) foreach (var b in buttons) if (Calls(b, "ButtonEventQuit")) { quit = b; break; }
-                if (quit == null) foreach (var b in buttons) if (b.buttonText) { quit = b; break; }
-                if (!quit) return;
-                var parent = quit.transform.parent;
-                var go = Object.Instantiate(quit.gameObject, parent);
+                foreach (var b in buttons) if (Calls(b, "ButtonEventSettings")) { template = b; break; }
+                if (template == null) foreach (var b in buttons) if (Calls(b, "ButtonEventQuit")) { template = b; break; }
+                if (template == null) foreach (var b in buttons) if (b.buttonText) { template = b; break; }
+                if (!template) return;
+                var parent = template.transform.parent;
+                var go = Object.Instantiate(template.gameObject, parent);
                 go.name = "ModDeck Button";
                 foreach (var c in go.GetComponentsInChildren<Component>(true))
                     if (c && (c.GetType().Name.Contains("Localiz") || c is MenuButtonPopUp)) Object.Destroy(c);
@@ -126,7 +126,7 @@ namespace ModDeck
                     var gaps = ys.Zip(ys.Skip(1), (a, b) => a - b).Where(g => g > 5f).OrderBy(g => g).ToList();
                     if (gaps.Count > 0) step = gaps[gaps.Count / 2];
                 }
-                rt.anchoredPosition = new Vector2(((RectTransform)quit.transform).anchoredPosition.x, (ys.Count > 0 ? ys.Min() : ((RectTransform)quit.transform).anchoredPosition.y) - step);
+                rt.anchoredPosition = new Vector2(((RectTransform)template.transform).anchoredPosition.x, (ys.Count > 0 ? ys.Min() : ((RectTransform)template.transform).anchoredPosition.y) - step);
                 go.SetActive(true);
             }
             catch (System.Exception e) { Plugin.Log.LogWarning("MODS button not added: " + e.Message); }
