@@ -358,7 +358,7 @@ namespace ModDeck
 			var kb = Keyboard.current;
 			var mouse = Mouse.current;
 			// True once 0.2 s have passed since Open; clicks and closing by key both wait for it.
-			bool opening = Time.unscaledTime - openedAt > 0.2f; // reading the open key doesn't also close it
+			bool settled = Time.unscaledTime - openedAt > 0.2f; // reading the open key doesn't also close it
 
 			// While a key is being captured, nothing else looks at the input.
 			if (listenEntry != null || listenGame != null) { Listen(); return; }
@@ -369,12 +369,12 @@ namespace ModDeck
 				if (kb != null && kb.escapeKey.wasPressedThisFrame)
 					if (editEntry != null || editSearch)
 					{ if (editSearch && search.Length > 0) { search = ""; dirty = sideDirty = true; } StopEdit(false); }
-					else if (opening) { Close(); return; }
+					else if (settled) { Close(); return; }
 
 				// The open key does not close the deck while text is being typed or while Ctrl is
 				// held.
 				if (editEntry != null || editSearch) EditKeys(kb);
-				else if (kb != null && opening && !kb.ctrlKey.isPressed && Plugin.CfgOpenKey.Value.MainKey != KeyCode.None && SafeIsDown())
+				else if (kb != null && settled && !kb.ctrlKey.isPressed && Plugin.CfgOpenKey.Value.MainKey != KeyCode.None && SafeIsDown())
 				{ Close(); return; }
 			}
 
@@ -402,7 +402,7 @@ namespace ModDeck
 				}
 				// No clicks are taken in the first 0.2 s, so the click or key that opened the deck
 				// is not also read as a click.
-				bool click = opening && mouse.leftButton.wasPressedThisFrame;
+				bool click = settled && mouse.leftButton.wasPressedThisFrame;
 				bool held = mouse.leftButton.isPressed;
 				hoverDesc = null;
 				var wasDragging = dragging;
@@ -595,17 +595,17 @@ namespace ModDeck
 
 			string path;
 			KeyCode code;
-			Key newMod;
+			Key key;
 			// Nothing new this frame; the capture waits.
-			if (!Keys.PressedThisFrame(age > 0.35f, out path, out code, out newMod)) return;
+			if (!Keys.PressedThisFrame(age > 0.35f, out path, out code, out key)) return;
 			// Escape and Backspace are the capture's own keys, never its answer.
-			if (newMod == Key.Escape || newMod == Key.Backspace) return;
+			if (key == Key.Escape || key == Key.Backspace) return;
 			// A modifier alone is only remembered. It is finished by a second key, or on its own
 			// by release.
-			if (newMod != Key.None && Keys.IsModifier(newMod)) { pendingModifier = newMod; return; }
+			if (key != Key.None && Keys.IsModifier(key)) { pendingModifier = key; return; }
 			// Only a mod's own shortcut keeps the modifiers held with it; the game's key is a single input.
 			Assign(code, path, listenEntry != null && listenEntry.SettingType == typeof(KeyboardShortcut)
-				? Keys.HeldModifiers(newMod) : new List<KeyCode>());
+				? Keys.HeldModifiers(key) : new List<KeyCode>());
 		}
 
 		private void Assign(KeyCode code, string path, List<KeyCode> modifiers)
