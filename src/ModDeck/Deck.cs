@@ -195,7 +195,7 @@ namespace ModDeck
 			if (!Ui.Font)
 			{
 				// Borrows a font the game already has on screen, falling back to TMP's default.
-				var game = (bool)EnergyUI.instance && EnergyUI.instance.Text ? EnergyUI.instance.Text
+				var game = EnergyUI.instance && EnergyUI.instance.Text ? EnergyUI.instance.Text
 					: HealthUI.instance ? HealthUI.instance.Text : null;
 				// Otherwise takes the first TextMeshPro text in the scene that has a font.
 				if (!game)
@@ -450,7 +450,7 @@ namespace ModDeck
 		private static bool SafeIsDown()
 		{
 			// An exception from reading the setting or from IsDown counts as not pressed.
-			try { var s = Plugin.CfgOpenKey.Value; return s.IsDown(); } catch { return false; }
+			try { return Plugin.CfgOpenKey.Value.IsDown(); } catch { return false; }
 		}
 
 		// Text is read from OnChar rather than from the keys, so it lands as typed in any layout.
