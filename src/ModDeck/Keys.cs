@@ -106,7 +106,7 @@ namespace ModDeck
         /// <summary>
         /// True only when Index resolves an action and an in-range binding index.
         /// </summary>
-        internal static bool Available(GameBind b) { return Index(b, out var _, out var __); }
+        internal static bool Available(GameBind b) { return Index(b, out _, out _); }
 
         internal static string GamePath(GameBind b)
         {
@@ -304,7 +304,6 @@ namespace ModDeck
                     string n = k.ToString().ToLowerInvariant();
                     if (n.StartsWith("alpha")) n = n.Substring(5);
                     else if (n.StartsWith("keypad")) n = "numpad" + n.Substring(6);
-                    else if (n.EndsWith("arrow")) n = n.Replace("arrow", "arrow");
                     return "key:" + n;
             }
         }
